@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class LoadScene : MonoBehaviour {
+
+	public static int level;
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class MusicControler : MonoBehaviour {
+
+	public static int askMusic;
+}
