@@ -47,7 +47,6 @@ namespace UnityEngine
 	public struct RaycastHit
 	{
 		public Vector3 point;
-		public float distance;
 		public Collider collider;
 		public Transform transform;
 	}
@@ -64,10 +63,10 @@ namespace UnityEngine
 		static HashSet<(int, int)> ignored = new HashSet<(int, int)>();
 		internal static HashSet<(SphereCollider, SphereCollider)> touching = new HashSet<(SphereCollider, SphereCollider)>();
 
-		public static void IgnoreLayerCollision(int layer1, int layer2, bool ignore = true)
+		public static void IgnoreLayerCollision(int layer1, int layer2)
 		{
-			if (ignore) { ignored.Add((layer1, layer2)); ignored.Add((layer2, layer1)); }
-			else { ignored.Remove((layer1, layer2)); ignored.Remove((layer2, layer1)); }
+			ignored.Add((layer1, layer2));
+			ignored.Add((layer2, layer1));
 		}
 
 		static List<SphereCollider> Colliders()
@@ -93,7 +92,7 @@ namespace UnityEngine
 				float d = along - Mathf.Sqrt(inside);
 				if (d < 0 || d > best) continue;
 				best = d;
-				hit = new RaycastHit { point = ray.origin + ray.direction * d, distance = d, collider = c, transform = c.body };
+				hit = new RaycastHit { point = ray.origin + ray.direction * d, collider = c, transform = c.body };
 			}
 			return hit.collider != null;
 		}
