@@ -857,9 +857,7 @@ public class PlayerControler : MonoBehaviour {
 					}
 				}
 				if(life!=lastLife){
-					// Random.Range(0,1) with ints always returns 0, so the first branch always
-					// runs.
-					if(UnityEngine.Random.Range(0,1)<5)  pilot.localPosition = new Vector3(0.1f,(cockpitPosY-3.8F)/5f,hitPilotZ);
+					if(UnityEngine.Random.Range(0,10)<5)  pilot.localPosition = new Vector3(0.1f,(cockpitPosY-3.8F)/5f,hitPilotZ);
 					else pilot.localPosition = new Vector3(-0.1f,(cockpitPosY-3.8F)/5f,hitPilotZ);
 					lastLife = life;
 				}else{
