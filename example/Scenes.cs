@@ -75,7 +75,7 @@ public static class Scenes
 		mech.GetComponent<MeshRenderer>().material = other.noBurnMat;
 		other.fireSound = new AudioClip();
 		other.PrefabExplosion = Make("Explosion", null, Vector3.zero, typeof(ParticleSystem));
-		other.prefabEnemyOnRadar = Make("EnemyOnRadar", null, Vector3.zero, typeof(RectTransform), typeof(Image));
+		other.prefabEnemyOnRadar = Ui<Image>("EnemyOnRadar", null).gameObject;
 		Engine.makingPrefab = false;
 		return mech;
 	}
@@ -141,10 +141,10 @@ public static class Scenes
 		player.imgAngle = Ui<RectTransform>("imgAngle", canvas);
 		player.imgRadar = Ui<RectTransform>("imgRadar", canvas);
 		player.screenRadar = Ui<RectTransform>("screenRadar", canvas);
-		player.imgFade = Make("imgFade", canvas, Vector3.zero, typeof(RectTransform), typeof(Image));
-		player.fade = player.imgFade.GetComponent<Image>();
-		player.redLight = Make("redLight", canvas, Vector3.zero, typeof(RectTransform), typeof(Image));
-		player.criticalDamage = Make("criticalDamage", canvas, Vector3.zero, typeof(RectTransform), typeof(Text));
+		player.fade = Ui<Image>("imgFade", canvas);
+		player.imgFade = player.fade.gameObject;
+		player.redLight = Ui<Image>("redLight", canvas).gameObject;
+		player.criticalDamage = Ui<Text>("criticalDamage", canvas).gameObject;
 
 		Make("prefabBot", null, new Vector3(240, 6, 300), typeof(BotControler), typeof(SphereCollider)).GetComponent<SphereCollider>().radius = 3;
 

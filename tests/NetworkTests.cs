@@ -95,8 +95,7 @@ public class NetworkTests
 			Play.Until(() => false, 1.5);
 			Assert.Equal("menu", MenuControler.serverIP);
 			foreach (Responder r in regions) r.Dispose();
-			Play.Until(() => false, 1.5);
-			Play.Until(() => false, 1.5);
+			Play.Until(() => false, 3);
 			Assert.Equal("menu", MenuControler.serverIP);
 		}
 		finally
