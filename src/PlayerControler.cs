@@ -248,7 +248,7 @@ public class PlayerControler : MonoBehaviour {
 				// Hits queued since the last pass are flattened to "UID;damage#" and the list is
 				// emptied. An empty list sends the string one more time and then clears it on the
 				// following pass.
-				if(listEnemy.Count>0){
+				lock(listEnemy) if(listEnemy.Count>0){
 					updateEnemies = true;
 					myEnemies = string.Empty;
 					for(int i=listEnemy.Count-1;i>-1;i--){
@@ -261,7 +261,7 @@ public class PlayerControler : MonoBehaviour {
 					myEnemies = string.Empty;
 				}
  
-				if(listMissileTmp.Count>0){
+				lock(listMissileTmp) if(listMissileTmp.Count>0){
 					launchMissile = true;
 					myMissiles = string.Empty;
 					// Each queued missile is resent on up to five passes (Missile.send starts at
@@ -310,6 +310,7 @@ public class PlayerControler : MonoBehaviour {
 				if(receivedData.Length>1&&receivedData[0]==75&&receivedData[1]==79){
 					Debug.Log("Receive:"+receivedData[0]+"#"+ping+"#"+System.Text.Encoding.UTF8.GetString(receivedData, 0, receivedData.Length));
 					ping = 9999;
+				watch.Reset();
 				}
 				else{
 					watch.Stop();
@@ -360,7 +361,7 @@ public class PlayerControler : MonoBehaviour {
 							string[] bData;
 							int UIDTemp=0;
 							Vector3 temp = Vector3.zero;
-							if(data.Length>0){
+							if(data.Length>0) lock(listPlayer){
 								for(int i=0;i<data.Length-1;i++){
 									st = data[i].Split(';');
 									// Player records need at least 12 fields; index 9 is life.
@@ -458,7 +459,7 @@ public class PlayerControler : MonoBehaviour {
 									}
 								}
 							}			
-							if(data2.Length>0){
+							if(data2.Length>0) lock(listDrones){
 								for(int i=0;i<data2.Length-1;i++){
 									bData = data2[i].Split(';');
 									// Drone records need 8 fields; field 8 (attack type) is
@@ -537,7 +538,7 @@ public class PlayerControler : MonoBehaviour {
 										float.TryParse(bData[5],out temp.y);
 										float.TryParse(bData[6],out temp.z);
 										dr.rotation=temp/1000f;
-										listMissileFromServer.Add(dr);
+										lock(listMissileFromServer) listMissileFromServer.Add(dr);
 									}
 								}
 							}
@@ -637,6 +638,7 @@ public class PlayerControler : MonoBehaviour {
 	void Update(){
 		if(revive){
 			revive = false;
+			currentMove = movementType.idle;
 			_transform.position = revivePos;
 			fadeOut = true;
 			fadeIn = false;
@@ -770,25 +772,25 @@ public class PlayerControler : MonoBehaviour {
 									Enemy enemy = new Enemy();
 									enemy.UID = hit.transform.GetComponent<OtherPlayer>().UID;
 									enemy.damage = 1;
-									listEnemy.Add(enemy);
+									lock(listEnemy) listEnemy.Add(enemy);
 								}
 								if(hit.collider.name.Equals("Legs")){
 									Enemy enemy = new Enemy();
 									enemy.UID = hit.transform.GetComponent<OtherPlayer>().UID;
 									enemy.damage = 1;
-									listEnemy.Add(enemy);
+									lock(listEnemy) listEnemy.Add(enemy);
 								}
 								if(hit.collider.name.Equals("Weapon_R")){
 									Enemy enemy = new Enemy();
 									enemy.UID = hit.transform.GetComponent<OtherPlayer>().UID;
 									enemy.damage = 1;
-									listEnemy.Add(enemy);
+									lock(listEnemy) listEnemy.Add(enemy);
 								}
 								if(hit.collider.name.Equals("Weapon_L")){
 									Enemy enemy = new Enemy();
 									enemy.UID = hit.transform.GetComponent<OtherPlayer>().UID;
 									enemy.damage = 1;
-									listEnemy.Add(enemy);
+									lock(listEnemy) listEnemy.Add(enemy);
 								}
 								// Local bots take damage directly and are not reported to the
 								// server.
@@ -800,7 +802,7 @@ public class PlayerControler : MonoBehaviour {
 									Enemy enemy = new Enemy();
 									enemy.UID = hit.transform.GetComponent<DroneOnServer>().UID;
 									enemy.damage = 1;
-									listEnemy.Add(enemy);
+									lock(listEnemy) listEnemy.Add(enemy);
 								}
 							}
 						}
@@ -819,7 +821,7 @@ public class PlayerControler : MonoBehaviour {
 					Enemy enemy = new Enemy();
 					enemy.UID = listEnemyHitByMissile[i];
 					enemy.damage = 40;
-					listEnemy.Add(enemy);
+					lock(listEnemy) listEnemy.Add(enemy);
 					listEnemyHitByMissile.RemoveAt(i);
 				}
 				// typeAttack adds 2 for a missile on top of 1 for guns, so 3 means both. Launches
@@ -839,7 +841,7 @@ public class PlayerControler : MonoBehaviour {
 						// Random id in [-99999,100000); the sorted list lets processData find our
 						// own missiles by binary search.
 						newMissile.id = UnityEngine.Random.Range(-99999,100000);
-						listMissileTmp.Add(newMissile);
+						lock(listMissileTmp) listMissileTmp.Add(newMissile);
 						listMyMissileID.Add(newMissile.id);
 						listMyMissileID.Sort();
 					}
@@ -851,7 +853,7 @@ public class PlayerControler : MonoBehaviour {
 						newMissile.position=pos;
 						newMissile.rotation=cockpit.rotation.eulerAngles + new Vector3(3f,1f,0f);
 						newMissile.id = UnityEngine.Random.Range(-99999,100000);
-						listMissileTmp.Add(newMissile);
+						lock(listMissileTmp) listMissileTmp.Add(newMissile);
 						listMyMissileID.Add(newMissile.id);
 						listMyMissileID.Sort();
 					}
@@ -875,7 +877,7 @@ public class PlayerControler : MonoBehaviour {
  
 	void processData(){
 		//Process Player
-		for(int i=listPlayer.Count-1;i>-1;i--){
+		lock(listPlayer) for(int i=listPlayer.Count-1;i>-1;i--){
 			// A record added by the network thread has no scene object yet; it is created here on
 			// the main thread.
 			if(listPlayer[i].player==null){	
@@ -924,7 +926,7 @@ public class PlayerControler : MonoBehaviour {
 		}
  
 		//Process Missiles
-		for(int i=listMissileFromServer.Count-1;i>-1;i--){
+		lock(listMissileFromServer) for(int i=listMissileFromServer.Count-1;i>-1;i--){
 			// createdTime 0 marks a missile not yet spawned; our own ids use the local prefab.
 			if(listMissileFromServer[i].createdTime==0){
 				listMissileFromServer[i].createdTime = timeSinceLoad;
@@ -942,7 +944,7 @@ public class PlayerControler : MonoBehaviour {
 	/// Drones are spawned and moved here, after Update, with the same per-frame lerp as players.
 	/// </summary>
 	void LateUpdate(){
-		for(int i=listDrones.Count-1;i>-1;i--){
+		lock(listDrones) for(int i=listDrones.Count-1;i>-1;i--){
 			if(listDrones[i]._droneOnServer==null){	
 				GameObject _newPlayer = Instantiate(prefabDrone, listDrones[i].positionReceive, listDrones[i].rotation) as GameObject;
 				_newPlayer.name = "Drone"+listDrones[i].UID;

@@ -216,6 +216,11 @@ public class PlayerControlerTests
 			Assert.True(Play.Until(() => server.Last[8] == "9" && player.fade.color.a >= 1));
 			ownLife = 100;
 			Assert.True(Play.Until(() => player.transform.position == new Vector3(250, 8, 270) && !player.imgFade.activeSelf));
+			// A second death is sent as movement 9 again.
+			Assert.True(Play.Until(() => server.Last[8] == "0"));
+			ownLife = -1;
+			Assert.True(Play.Until(() => server.Last[8] == "9"));
+			ownLife = 100;
 			MusicControler.askMusic = 3;
 			Assert.True(Play.Quit());
 			Assert.Equal(0, MusicControler.askMusic);
