@@ -39,8 +39,9 @@ public class ServerUDP : MonoBehaviour
 	}
 	public byte[] receiveUDP2()
 	{
-		data = new byte[100];      
+		data = new byte[1024];      
 		size = newsock.ReceiveFrom(data, ref Remote);     // cette fonction marche aussi pour TCP
+		System.Array.Resize(ref data, size);
 		return data; 
 	}
 }

@@ -164,7 +164,7 @@ public class SimulatePlayer : MonoBehaviour {
 				byte[] bData = compress.EncodeToBytes(clientData);
 
 
-				count++;
+				Interlocked.Increment(ref count);
 
 				// envoie de la trame et recupération de celle du serveur
 				byte[] server;
