@@ -67,7 +67,7 @@ public class OtherPlayer : MonoBehaviour {
 		// when this starts. Radar offset is world XZ divided by 10; a machine 250 units east and
 		// 100 north of the local player sits at (25, 10) on the panel.
 		panelRadar=GameObject.Find("screenRadar").transform;
-		EnemyOnRadar=Instantiate(prefabEnemyOnRadar) as GameObject;
+		EnemyOnRadar=Instantiate(prefabEnemyOnRadar);
 		EnemyOnRadar.transform.SetParent(panelRadar);
 		EnemyOnRadar.transform.localScale=new Vector3(1,1,1);
 		EnemyOnRadar.transform.localRotation=Quaternion.Euler(0,0,0);
@@ -149,7 +149,7 @@ public class OtherPlayer : MonoBehaviour {
 					aSource.pitch=Random.Range(0.95f,1.05f);
 					aSource.PlayOneShot(fireSound);
 					for(int i=0;i<muzzles.Count;i++){
-						(muzzles[i] as ParticleSystem).Play();			
+						muzzles[i].Play();			
 					}
 					dtMuzzle=0.2f;
 				}
@@ -160,7 +160,7 @@ public class OtherPlayer : MonoBehaviour {
 				if(dtMuzzle<=0){
 					MuzzleEnabled=false;
 					for(int i=0;i<muzzles.Count;i++){
-						(muzzles[i] as ParticleSystem).Stop();			
+						muzzles[i].Stop();			
 					}			
 				}
 			}
@@ -173,10 +173,10 @@ public class OtherPlayer : MonoBehaviour {
 	void Revive(){
 		
 		for(int i=0;i<mRender.Count;i++){
-			((MeshRenderer)mRender[i]).material=noBurnMat;
+			mRender[i].material=noBurnMat;
 		}
 		for(int i=0;i<sRender.Count;i++){
-			((SkinnedMeshRenderer)sRender[i]).material=noBurnMat;
+			sRender[i].material=noBurnMat;
 		}	
 		
 	}
@@ -272,13 +272,13 @@ public class OtherPlayer : MonoBehaviour {
 						_anim.SetInteger("Turn",0);
 						_anim.SetInteger("Speed",0);
 					for(int i=0;i<mRender.Count;i++){
-						((MeshRenderer)mRender[i]).material=burnMat;
+						mRender[i].material=burnMat;
 					}
 					for(int i=0;i<sRender.Count;i++){
-						((SkinnedMeshRenderer)sRender[i]).material=burnMat;
+						sRender[i].material=burnMat;
 					}	
 					for(int i=0;i<muzzles.Count;i++){
-						(muzzles[i] as ParticleSystem).Stop();			
+						muzzles[i].Stop();			
 					}			
 					
 				}
@@ -300,15 +300,15 @@ public class OtherPlayer : MonoBehaviour {
 				Instantiate(PrefabExplosion,myTransform.position+new Vector3(0,1,0),Quaternion.Euler(-90,0,0));
 				
 				for(int i=0;i<mRender.Count;i++){
-					((MeshRenderer)mRender[i]).material=burnMat;
+					mRender[i].material=burnMat;
 				}
 				
 				for(int i=0;i<sRender.Count;i++){
-					((SkinnedMeshRenderer)sRender[i]).material=burnMat;
+					sRender[i].material=burnMat;
 				}
 				
 				for(int i=0;i<muzzles.Count;i++){
-					(muzzles[i] as ParticleSystem).Stop();			
+					muzzles[i].Stop();			
 				}			
 				
 			}

@@ -795,7 +795,6 @@ public class PlayerControler : MonoBehaviour {
 								// Local bots take damage directly and are not reported to the
 								// server.
 								if(hit.collider.name.Equals("prefabBot")){
-									Enemy enemy = new Enemy();
 									hit.transform.GetComponent<BotControler>().ChestHit(5);
 								}
 								if(hit.collider.CompareTag("Drone")){
@@ -881,7 +880,7 @@ public class PlayerControler : MonoBehaviour {
 			// A record added by the network thread has no scene object yet; it is created here on
 			// the main thread.
 			if(listPlayer[i].player==null){	
-				GameObject _newPlayer = Instantiate(prefabMech, listPlayer[i].pos,Quaternion.identity) as GameObject;
+				GameObject _newPlayer = Instantiate(prefabMech, listPlayer[i].pos,Quaternion.identity);
 				_newPlayer.name = "Player"+i;
 				listPlayer[i].GO = _newPlayer;
 				OtherPlayer _otherPlayer = _newPlayer.GetComponent<OtherPlayer>();
@@ -932,9 +931,9 @@ public class PlayerControler : MonoBehaviour {
 				listMissileFromServer[i].createdTime = timeSinceLoad;
  
 				if(listMyMissileID.BinarySearch(listMissileFromServer[i].id)>-1){
-					GameObject _newMissile = Instantiate(prefabMissile,listMissileFromServer[i].position,Quaternion.Euler(listMissileFromServer[i].rotation)) as GameObject;
+					Instantiate(prefabMissile,listMissileFromServer[i].position,Quaternion.Euler(listMissileFromServer[i].rotation));
 				}else{
-					GameObject _newMissile = Instantiate(prefabMissileFromServer,listMissileFromServer[i].position,Quaternion.Euler(listMissileFromServer[i].rotation)) as GameObject;
+					Instantiate(prefabMissileFromServer,listMissileFromServer[i].position,Quaternion.Euler(listMissileFromServer[i].rotation));
 				}
 			}
 		}
@@ -946,7 +945,7 @@ public class PlayerControler : MonoBehaviour {
 	void LateUpdate(){
 		lock(listDrones) for(int i=listDrones.Count-1;i>-1;i--){
 			if(listDrones[i]._droneOnServer==null){	
-				GameObject _newPlayer = Instantiate(prefabDrone, listDrones[i].positionReceive, listDrones[i].rotation) as GameObject;
+				GameObject _newPlayer = Instantiate(prefabDrone, listDrones[i].positionReceive, listDrones[i].rotation);
 				_newPlayer.name = "Drone"+listDrones[i].UID;
 				listDrones[i].GO = _newPlayer;
 				DroneOnServer _ds = _newPlayer.GetComponent<DroneOnServer>();

@@ -18,7 +18,7 @@ public class ServerUDP : MonoBehaviour
 		newsock= new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
 		newsock.Bind(ipep);
 		sender = new IPEndPoint(IPAddress.Any, 0 ); //initialise l'addresse IP du client, à remplir lors du reveiceFrom
-		Remote = (EndPoint) (sender); //adapte le sender en format endPoint pour SendTo
+		Remote = sender; //adapte le sender en format endPoint pour SendTo
 	}
 	public int sendUDP(string dataToSend)
 	{

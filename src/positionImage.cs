@@ -25,7 +25,7 @@ public class positionImage : MonoBehaviour {
 			tmpTransform.sizeDelta = new Vector2((tailleX*Screen.width/800),(tailleY*Screen.height/480)) ;
 		}
 			
-		tmpTransform.position = (Vector2)new Vector2( posX*Screen.width/800 , posY*Screen.height/480 );
+		tmpTransform.position = new Vector2( posX*Screen.width/800 , posY*Screen.height/480 );
 	}
 	
 }
