@@ -466,12 +466,11 @@ public class PlayerControler : MonoBehaviour {
 									// optional. Drone rotations are sent in thousandths of a
 									// degree, unlike player rotations.
 									if(bData.Length<8) continue;
-									// This local UID hides the class field inside this block only.
-									int UID= 0;
-									int.TryParse(bData[0],out UID);
+									int droneUID= 0;
+									int.TryParse(bData[0],out droneUID);
 									int position = -1;
 									for(int f=0;f<listDrones.Count;f++){
-										if(listDrones[f].UID==UID){
+										if(listDrones[f].UID==droneUID){
 											position = f;
 											break;
 										}
@@ -490,13 +489,13 @@ public class PlayerControler : MonoBehaviour {
 										if(bData.Length>8) int.TryParse(bData[8],out listDrones[position].typeAttack);
 									}
 									else{
-										int life;
-										int.TryParse(bData[7],out life);
+										int droneLife;
+										int.TryParse(bData[7],out droneLife);
 										// Drones are only created while alive, so a dead-drone
 										// record for an unknown UID is ignored.
-										if(life>0){
+										if(droneLife>0){
 											Drone newDrone = new Drone();
-											newDrone.UID= UID;
+											newDrone.UID= droneUID;
 											float.TryParse(bData[1],out temp.x);
 											float.TryParse(bData[2],out temp.y);
 											float.TryParse(bData[3],out temp.z);
@@ -506,7 +505,7 @@ public class PlayerControler : MonoBehaviour {
 											float.TryParse(bData[5],out temp.y);
 											float.TryParse(bData[6],out temp.z);
 											newDrone.rotation=Quaternion.Euler(temp/1000f);
-											newDrone.life=life;
+											newDrone.life=droneLife;
 											listDrones.Add(newDrone);
 										}
 									}
@@ -528,17 +527,17 @@ public class PlayerControler : MonoBehaviour {
 										}
 									}
 									if(!match){
-										Missile dr = new Missile();
-										dr.id=id;
+										Missile newMissile = new Missile();
+										newMissile.id=id;
 										float.TryParse(bData[1],out temp.x);
 										float.TryParse(bData[2],out temp.y);
 										float.TryParse(bData[3],out temp.z);
-										dr.position=temp/1000f;
+										newMissile.position=temp/1000f;
 										float.TryParse(bData[4],out temp.x);
 										float.TryParse(bData[5],out temp.y);
 										float.TryParse(bData[6],out temp.z);
-										dr.rotation=temp/1000f;
-										lock(listMissileFromServer) listMissileFromServer.Add(dr);
+										newMissile.rotation=temp/1000f;
+										lock(listMissileFromServer) listMissileFromServer.Add(newMissile);
 									}
 								}
 							}
@@ -945,10 +944,10 @@ public class PlayerControler : MonoBehaviour {
 	void LateUpdate(){
 		lock(listDrones) for(int i=listDrones.Count-1;i>-1;i--){
 			if(listDrones[i]._droneOnServer==null){	
-				GameObject _newPlayer = Instantiate(prefabDrone, listDrones[i].positionReceive, listDrones[i].rotation);
-				_newPlayer.name = "Drone"+listDrones[i].UID;
-				listDrones[i].GO = _newPlayer;
-				DroneOnServer _ds = _newPlayer.GetComponent<DroneOnServer>();
+				GameObject _newDrone = Instantiate(prefabDrone, listDrones[i].positionReceive, listDrones[i].rotation);
+				_newDrone.name = "Drone"+listDrones[i].UID;
+				listDrones[i].GO = _newDrone;
+				DroneOnServer _ds = _newDrone.GetComponent<DroneOnServer>();
 				_ds.UID = listDrones[i].UID;
 				_ds.life = listDrones[i].life;
 				_ds.typeAttack = listDrones[i].typeAttack;
