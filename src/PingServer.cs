@@ -118,8 +118,8 @@ public class PingServer : MonoBehaviour {
 		
 		timeThread=System.DateTime.UtcNow.Ticks;
         while(t1Enabled) {
-			// 10,000,000 ticks is 1 second of UTC time since timeThread was last refreshed.
-			if((System.DateTime.UtcNow.Ticks- timeThread)>10000000){
+			// The loop ends 1 second after timeThread was last refreshed.
+			if((System.DateTime.UtcNow.Ticks- timeThread)>System.TimeSpan.TicksPerSecond){
 				t1Enabled=false;
 			}else{
 				sw.Reset();

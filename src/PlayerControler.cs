@@ -233,7 +233,7 @@ public class PlayerControler : MonoBehaviour {
 		bool updateEnemies = false;
 		while(t1Enabled){
 			//Remove Thread After 10 Seconds
-			if(System.DateTime.UtcNow.Ticks-timeThread>100000000){
+			if(System.DateTime.UtcNow.Ticks-timeThread>10*System.TimeSpan.TicksPerSecond){
 				t1Enabled = false;
 			}
 			else{
@@ -305,9 +305,9 @@ public class PlayerControler : MonoBehaviour {
 				watch.Start();
 				byte[] receivedData = clientUDP.ExchangeData(send);
  
-				// A reply starting with bytes 75,79 is treated as an error and forces ping to
+				// A reply starting with "KO" is treated as an error and forces ping to
 				// 9999, so the loop does not sleep and remote players snap to position.
-				if(receivedData.Length>1&&receivedData[0]==75&&receivedData[1]==79){
+				if(receivedData.Length>1&&receivedData[0]=='K'&&receivedData[1]=='O'){
 					Debug.Log("Receive:"+receivedData[0]+"#"+ping+"#"+System.Text.Encoding.UTF8.GetString(receivedData, 0, receivedData.Length));
 					ping = 9999;
 				watch.Reset();

@@ -123,7 +123,7 @@ public class SimulatePlayer : MonoBehaviour {
 		while(t1Enabled)
 		{
 			
-			if (DateTime.UtcNow.Ticks - timeThread > 10000000) 
+			if (DateTime.UtcNow.Ticks - timeThread > TimeSpan.TicksPerSecond) 
 			{
 				t1Enabled = false;
 			}
