@@ -310,7 +310,7 @@ public class PlayerControler : MonoBehaviour {
 				if(receivedData.Length>1&&receivedData[0]=='K'&&receivedData[1]=='O'){
 					Debug.Log("Receive:"+receivedData[0]+"#"+ping+"#"+System.Text.Encoding.UTF8.GetString(receivedData, 0, receivedData.Length));
 					ping = 9999;
-				watch.Reset();
+					watch.Reset();
 				}
 				else{
 					watch.Stop();
