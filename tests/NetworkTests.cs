@@ -86,8 +86,8 @@ public class NetworkTests
 		{
 			Engine.Clear();
 			MenuControler.serverIP = "menu";
-			// Europe (127.0.0.1) never answers; Asia is 127.0.0.3.
-			Scenes.Regions(new[] { "127.0.0.1", "127.0.0.2", "127.0.0.3", "127.0.0.4", "127.0.0.5" });
+			// Europe (127.0.0.6) never answers, and no other test binds it; Asia is 127.0.0.3.
+			Scenes.Regions(new[] { "127.0.0.6", "127.0.0.2", "127.0.0.3", "127.0.0.4", "127.0.0.5" });
 			Assert.True(Play.Until(() => MenuControler.serverIP == "127.0.0.3"));
 			asiaPlayers = "300";
 			Play.Until(() => false, 1.5);
